@@ -194,9 +194,8 @@ namespace LANNOLOR.CBS.Engine
 
                 var pixelArea = _cbsModel.CatchmentRaster.dx * _cbsModel.CatchmentRaster.dy;
                 var estimatedArea = pixelArea * spillToCatchment.CatchmentPixelsHash.Count;
-                // Any difference between the area from pixel count and the summed area throws,
-                // even a floating-point rounding difference.
-                if (Math.Abs(estimatedArea - spillToCatchment.Area) / estimatedArea > 0)
+                // The area from pixel count and the summed area may differ by rounding only.
+                if (Math.Abs(estimatedArea - spillToCatchment.Area) / estimatedArea > 1e-9)
                     throw new Exception("Areas doesn't match");
             }
 

@@ -84,7 +84,7 @@ namespace LANNOLOR.CBS.Engine
 				int maxValue = _cbsEngine.CbsModel.Catchments.Count - drainageNodeCatchments;
 				// Progress is reported about every 1% of events. For example, with maxValue 250
 				// the divisor is 2, so reports come at counts 1, 3, 5 and so on; the floor of 1
-				// avoids dividing by zero.
+				// avoids dividing by zero and reports every count.
 				int maxProgressValue = Math.Max(maxValue / progressBarUpdatePrCounter, 1);
 
 				// The loop stops when only node catchments remain. If a node catchment comes first
@@ -94,7 +94,7 @@ namespace LANNOLOR.CBS.Engine
 					CheckIfDrainageNodeCatchmentWillBeFilled(drainageNodePixels);
 
 					counter++;
-					if ((counter % maxProgressValue) == 1)
+					if (((counter - 1) % maxProgressValue) == 0)
 					{
 						var progressInfo = new ProgressEventInfo(string.Format("Processing local depression ({0} of {1})", counter, maxValue), maxValue, counter);
 						_ProgressEvent(progressInfo);

@@ -1,0 +1,81 @@
+using System;
+
+namespace LANNOLOR.CBS.Data
+{
+	/// <summary>
+	/// The grid that the rasters of a model share: nx x ny pixels of dx x dy map units, stored row
+	/// by row (key = iy * nx + ix). Row 0 is the northern row, so iy grows towards smaller map y.
+	/// </summary>
+	public abstract class Raster
+	{
+		protected Raster(int nx, int ny, double dx, double dy, double xllCorner, double yllCorner)
+		{
+			this.nx = nx;
+			this.ny = ny;
+			this.dx = dx;
+			this.dy = dy;
+			XllCorner = xllCorner;
+			YllCorner = yllCorner;
+		}
+
+		protected Raster(Raster grid)
+			: this(grid.nx, grid.ny, grid.dx, grid.dy, grid.XllCorner, grid.YllCorner)
+		{
+		}
+
+		public int nx { get; }
+		public int ny { get; }
+		public double dx { get; }
+		public double dy { get; }
+
+		/// <summary>
+		/// Map x of the raster's western side.
+		/// </summary>
+		public double XllCorner { get; }
+
+		/// <summary>
+		/// Map y of the raster's southern side.
+		/// </summary>
+		public double YllCorner { get; }
+
+		public int PixelToKey(Pixel pixel)
+		{
+			return pixel.iy * nx + pixel.ix;
+		}
+
+		public Pixel KeyToPixel(int key)
+		{
+			return new Pixel(key % nx, key / nx);
+		}
+
+		public bool IsInside(Pixel pixel)
+		{
+			return pixel.ix >= 0 && pixel.ix < nx && pixel.iy >= 0 && pixel.iy < ny;
+		}
+
+		/// <summary>
+		/// The pixel holding the map point; it lies outside the raster when the point does.
+		/// </summary>
+		public Pixel MapToPixel(double x, double y)
+		{
+			return new Pixel((int)Math.Floor((x - XllCorner) / dx), ny - 1 - (int)Math.Floor((y - YllCorner) / dy));
+		}
+
+		/// <summary>
+		/// Map point of a position counted in pixel sides from the raster's north-west corner.
+		/// </summary>
+		internal CbsPoint CornerToMap(double cx, double cy)
+		{
+			return new CbsPoint(XllCorner + cx * dx, YllCorner + (ny - cy) * dy);
+		}
+
+		/// <summary>
+		/// Key of the neighbour in the direction, or -1 outside the raster.
+		/// </summary>
+		internal int NeighborKey(int key, DirectionRaster.directionEnum direction)
+		{
+			Pixel neighbor = DirectionRaster.GoInDirection(KeyToPixel(key), direction);
+			return IsInside(neighbor) ? PixelToKey(neighbor) : -1;
+		}
+	}
+}
