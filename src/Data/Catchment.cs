@@ -71,24 +71,7 @@ namespace LANNOLOR.CBS.Data
 		public Hashtable GetHashtablePixelsBelowSpillLevel()
 		{
 			ElevationRaster dem = _model.ElevationRaster;
-			int start = dem.PixelToKey(LocMin);
-			var lake = new Hashtable { { start, null } };
-			var queue = new Queue<int>();
-			queue.Enqueue(start);
-			while (queue.Count > 0)
-			{
-				int key = queue.Dequeue();
-				foreach (DirectionRaster.directionEnum direction in DirectionRaster.EightCompassDirections)
-				{
-					int neighbor = dem.NeighborKey(key, direction);
-					if (neighbor != -1 && CatchmentPixelsHash.ContainsKey(neighbor) && !lake.ContainsKey(neighbor) && dem.GetValue(neighbor) <= OutletLevel)
-					{
-						lake.Add(neighbor, null);
-						queue.Enqueue(neighbor);
-					}
-				}
-			}
-			return lake;
+			return dem.Flood(dem.PixelToKey(LocMin), key => CatchmentPixelsHash.ContainsKey(key) && dem.GetValue(key) <= OutletLevel);
 		}
 
 		/// <summary>

@@ -47,25 +47,8 @@ namespace LANNOLOR.CBS.Data
 		/// </summary>
 		public Hashtable GetCatchmentPixels(Pixel locMin)
 		{
-			int start = PixelToKey(locMin);
-			int id = _ids[start];
-			var pixels = new Hashtable { { start, null } };
-			var queue = new Queue<int>();
-			queue.Enqueue(start);
-			while (queue.Count > 0)
-			{
-				int key = queue.Dequeue();
-				foreach (DirectionRaster.directionEnum direction in DirectionRaster.EightCompassDirections)
-				{
-					int neighbor = NeighborKey(key, direction);
-					if (neighbor != -1 && _ids[neighbor] == id && !pixels.ContainsKey(neighbor))
-					{
-						pixels.Add(neighbor, null);
-						queue.Enqueue(neighbor);
-					}
-				}
-			}
-			return pixels;
+			int id = GetCatchmentNumber(locMin);
+			return Flood(PixelToKey(locMin), key => _ids[key] == id);
 		}
 
 		public int GetCatchmentNumber(Pixel pixel)

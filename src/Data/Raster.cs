@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 
 namespace LANNOLOR.CBS.Data
 {
@@ -67,6 +69,30 @@ namespace LANNOLOR.CBS.Data
 		internal CbsPoint CornerToMap(double cx, double cy)
 		{
 			return new CbsPoint(XllCorner + cx * dx, YllCorner + (ny - cy) * dy);
+		}
+
+		/// <summary>
+		/// The pixels reached from start through 8-neighbours that are included, keyed by pixel key.
+		/// </summary>
+		internal Hashtable Flood(int start, Func<int, bool> include)
+		{
+			var pixels = new Hashtable { { start, null } };
+			var queue = new Queue<int>();
+			queue.Enqueue(start);
+			while (queue.Count > 0)
+			{
+				int key = queue.Dequeue();
+				foreach (DirectionRaster.directionEnum direction in DirectionRaster.EightCompassDirections)
+				{
+					int neighbor = NeighborKey(key, direction);
+					if (neighbor != -1 && !pixels.ContainsKey(neighbor) && include(neighbor))
+					{
+						pixels.Add(neighbor, null);
+						queue.Enqueue(neighbor);
+					}
+				}
+			}
+			return pixels;
 		}
 
 		/// <summary>
