@@ -13,8 +13,8 @@ namespace LANNOLOR.CBS.Data
 		/// </summary>
 		public enum directionEnum { North, NorthEast, East, SouthEast, South, SouthWest, West, NorthWest }
 
-		private static readonly int[] _stepX = { 0, 1, 1, 1, 0, -1, -1, -1 };
-		private static readonly int[] _stepY = { -1, -1, 0, 1, 1, 1, 0, -1 };
+		internal static readonly int[] StepX = { 0, 1, 1, 1, 0, -1, -1, -1 };
+		internal static readonly int[] StepY = { -1, -1, 0, 1, 1, 1, 0, -1 };
 		private readonly int[] _directions;
 		private float[] _elevations;
 		private float _delVal;
@@ -29,7 +29,7 @@ namespace LANNOLOR.CBS.Data
 
 		public static Pixel GoInDirection(Pixel pixel, directionEnum direction)
 		{
-			return new Pixel(pixel.ix + _stepX[(int)direction], pixel.iy + _stepY[(int)direction]);
+			return new Pixel(pixel.ix + StepX[(int)direction], pixel.iy + StepY[(int)direction]);
 		}
 
 		/// <summary>

@@ -100,8 +100,10 @@ namespace LANNOLOR.CBS.Data
 		/// </summary>
 		internal int NeighborKey(int key, DirectionRaster.directionEnum direction)
 		{
-			Pixel neighbor = DirectionRaster.GoInDirection(KeyToPixel(key), direction);
-			return IsInside(neighbor) ? PixelToKey(neighbor) : -1;
+			// Worked out without Pixel objects: this is the inner loop of every search over pixels.
+			int ix = key % nx + DirectionRaster.StepX[(int)direction];
+			int iy = key / nx + DirectionRaster.StepY[(int)direction];
+			return ix >= 0 && ix < nx && iy >= 0 && iy < ny ? iy * nx + ix : -1;
 		}
 	}
 }
