@@ -380,15 +380,15 @@ namespace LANNOLOR.CBS.Engine
                     pass = false;
             }
 
-            double catchmentCheckpoint = 0;
+            double lastCheckPoint = 0;
             foreach (Catchment catchment in _cbsModel.Catchments)
             {
                 double catchmentCheckPoint = catchment.RainCheckPoint;
-                double dCheckPoint = catchmentCheckPoint - catchmentCheckpoint;
+                double dCheckPoint = catchmentCheckPoint - lastCheckPoint;
                 if (dCheckPoint < 0)
                     pass = false;
 
-                catchmentCheckpoint = catchmentCheckPoint;
+                lastCheckPoint = catchmentCheckPoint;
             }
 
             foreach (Catchment catchment in _cbsModel.Catchments)
@@ -404,9 +404,9 @@ namespace LANNOLOR.CBS.Engine
                         sumDz += dz;
                 }
 
-                double dx = _cbsModel.ElevationRaster.dx * _cbsModel.ElevationRaster.dy;
+                double pixelArea = _cbsModel.ElevationRaster.dx * _cbsModel.ElevationRaster.dy;
                 int count = pixelHash.Count;
-                if (Math.Abs(count * dx - catchment.Area) > 0.1)
+                if (Math.Abs(count * pixelArea - catchment.Area) > 0.1)
                     pass = false;
             }
 
