@@ -85,7 +85,7 @@ namespace LANNOLOR.CBS.Engine
 				// Progress is reported about every 1% of events. For example, with maxValue 250
 				// the divisor is 2, so reports come at counts 1, 3, 5 and so on; the floor of 1
 				// avoids dividing by zero and reports every count.
-				int maxProgressValue = Math.Max(maxValue / progressBarUpdatePrCounter, 1);
+				int progressInterval = Math.Max(maxValue / progressBarUpdatePrCounter, 1);
 
 				// The loop stops when only node catchments remain. If a node catchment comes first
 				// in the queue, the pre-check throws.
@@ -94,7 +94,7 @@ namespace LANNOLOR.CBS.Engine
 					CheckIfDrainageNodeCatchmentWillBeFilled(drainageNodePixels);
 
 					counter++;
-					if (((counter - 1) % maxProgressValue) == 0)
+					if (((counter - 1) % progressInterval) == 0)
 					{
 						var progressInfo = new ProgressEventInfo(string.Format("Processing local depression ({0} of {1})", counter, maxValue), maxValue, counter);
 						_ProgressEvent(progressInfo);
@@ -149,17 +149,17 @@ namespace LANNOLOR.CBS.Engine
 				}
 			}
 
-			Hashtable locMinElevationHashTable = new Hashtable();
+			Hashtable locMinCatchments = new Hashtable();
 			foreach (Catchment catchment in cbsEngine.CbsModel.Catchments)
 			{
 				var locMin = catchment.LocMin;
 				var key = elevation.PixelToKey(locMin);
-				locMinElevationHashTable.Add(key, catchment);
+				locMinCatchments.Add(key, catchment);
 			}
 
 			foreach (var key in drainageNodePixels.Keys)
 			{
-				if (!locMinElevationHashTable.ContainsKey(key))
+				if (!locMinCatchments.ContainsKey(key))
 				{
 					var pixel = elevation.KeyToPixel((int)key);
 				}
